@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace FreeCommander.Core.Tests;
@@ -20,4 +21,13 @@ public abstract class TempFolder : IDisposable
     }
 
     public virtual void Dispose() => Directory.Delete(Root, true);
+}
+
+/// <summary>
+/// Keeps every report, in order, on the reporting thread.
+/// </summary>
+public sealed class Collect<T> : IProgress<T>
+{
+    public readonly List<T> Reports = new();
+    public void Report(T value) => Reports.Add(value);
 }

@@ -12,12 +12,6 @@ namespace FreeCommander.Core.Tests;
 
 public class ZipTests : TempFolder
 {
-    private sealed class Collect<T> : System.IProgress<T>
-    {
-        public readonly List<T> Reports = new();
-        public void Report(T value) => Reports.Add(value);
-    }
-
     [Fact]
     public async Task ZipArchiveService_CreatesListsAndExtracts()
     {
