@@ -27,7 +27,7 @@ public class HashService : IHashService
             using var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read, BufferSize, useAsync: true);
 
             // CRC32 is not a HashAlgorithm subclass, so it gets its own loop using Append and
-            // GetCurrentHash.
+            // GetCurrentHashAsUInt32, printed most significant byte first as CRC-32 is written.
             if (algorithm == HashAlgorithmType.Crc32)
             {
                 var crc = new Crc32();
@@ -44,7 +44,7 @@ public class HashService : IHashService
                         progress?.Report((double)readBytes / totalBytes * 100.0);
                     }
                 }
-                return Convert.ToHexString(crc.GetCurrentHash()).ToLowerInvariant();
+                return crc.GetCurrentHashAsUInt32().ToString("x8");
             }
             else
             {
