@@ -628,11 +628,17 @@ namespace FreeCommander.Core.Services
             {
                 if (sendToRecycleBin)
                 {
-                    // If the recycle-bin move fails, execution falls through to a permanent
-                    // delete.
+                    // Where the shell's recycle bin exists (Windows), a failed or aborted move is
+                    // reported and nothing is deleted; elsewhere there is no recycle bin and
+                    // execution falls through to a permanent delete.
                     if (MoveToRecycleBin(path))
                     {
                         return true;
+                    }
+                    if (OperatingSystem.IsWindows())
+                    {
+                        errorMessage = "Could not move the item to the Recycle Bin.";
+                        return false;
                     }
                 }
 
