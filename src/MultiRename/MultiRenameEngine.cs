@@ -77,7 +77,7 @@ namespace FreeCommander.Core.MultiRename
                 };
 
                 // Conflict detection
-                if (usedNames.Contains(newFullPath) || (File.Exists(newFullPath) && !newFullPath.Equals(fullPath, StringComparison.OrdinalIgnoreCase)))
+                if (usedNames.Contains(newFullPath) || ((File.Exists(newFullPath) || Directory.Exists(newFullPath)) && !newFullPath.Equals(fullPath, StringComparison.OrdinalIgnoreCase)))
                 {
                     item.HasConflict = true;
                     item.ErrorMessage = "Destination name already exists or collides.";
@@ -105,8 +105,8 @@ namespace FreeCommander.Core.MultiRename
             foreach (var item in items)
             {
                 // Conflicting and unchanged items are skipped and counted as neither success nor
-                // failure.
-                if (item.HasConflict || item.OriginalFullPath.Equals(item.NewFullPath, StringComparison.OrdinalIgnoreCase))
+                // failure. A change of letter case alone is a rename.
+                if (item.HasConflict || item.OriginalFullPath.Equals(item.NewFullPath, StringComparison.Ordinal))
                     continue;
 
                 // One failure does not stop the batch. A source that has vanished since the
@@ -145,14 +145,15 @@ namespace FreeCommander.Core.MultiRename
             // digits stays "1234".
             string formattedCounter = counter.ToString(new string('0', Math.Max(1, digits)));
 
-            // Tokens are replaced in this order, ignoring case. "[N]_[C]" with name "photo",
-            // counter 7 and 3 digits gives "photo_007".
+            // Tokens are replaced in this order, ignoring case except for [M] (month), which must
+            // leave the minute token [m] alone. "[N]_[C]" with name "photo", counter 7 and 3
+            // digits gives "photo_007".
             return pattern
                 .Replace("[N]", nameWithoutExt, StringComparison.OrdinalIgnoreCase)
                 .Replace("[E]", ext, StringComparison.OrdinalIgnoreCase)
                 .Replace("[C]", formattedCounter, StringComparison.OrdinalIgnoreCase)
                 .Replace("[Y]", dt.ToString("yyyy"), StringComparison.OrdinalIgnoreCase)
-                .Replace("[M]", dt.ToString("MM"), StringComparison.OrdinalIgnoreCase)
+                .Replace("[M]", dt.ToString("MM"), StringComparison.Ordinal)
                 .Replace("[D]", dt.ToString("dd"), StringComparison.OrdinalIgnoreCase)
                 .Replace("[h]", dt.ToString("HH"), StringComparison.OrdinalIgnoreCase)
                 .Replace("[m]", dt.ToString("mm"), StringComparison.OrdinalIgnoreCase)

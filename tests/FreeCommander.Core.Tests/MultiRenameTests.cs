@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using FreeCommander.Core.MultiRename;
@@ -17,6 +18,11 @@ public class MultiRenameTests : TempFolder
 
         Assert.Equal(new[] { "a_001.txt", "b_003.txt", "c_005.txt" }, preview.Select(p => p.NewName));
         Assert.True(File.Exists(files[0]));
+
+        // [M] is the month and [m] the minute.
+        File.SetLastWriteTime(files[0], new DateTime(2024, 3, 5, 14, 27, 9));
+        var dated = MultiRenameEngine.GeneratePreview(new[] { files[0] }, new MultiRenameRule { NamePattern = "[Y][M][D]_[h][m][s]" });
+        Assert.Equal("20240305_142709.txt", dated.Single().NewName);
     }
 
     [Theory]
@@ -36,8 +42,11 @@ public class MultiRenameTests : TempFolder
     public void GeneratePreview_ChangesCase()
     {
         var rule = new MultiRenameRule { CaseOption = CaseTransformation.Uppercase };
+        var preview = MultiRenameEngine.GeneratePreview(new[] { Write("read Me.txt", "") }, rule);
 
-        Assert.Equal("READ ME.TXT", MultiRenameEngine.GeneratePreview(new[] { Write("read Me.txt", "") }, rule).Single().NewName);
+        Assert.Equal("READ ME.TXT", preview.Single().NewName);
+        Assert.Equal(1, MultiRenameEngine.ApplyRename(preview).success);
+        Assert.True(File.Exists(Root + "/READ ME.TXT"));
     }
 
     [Fact]
