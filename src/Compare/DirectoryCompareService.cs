@@ -44,10 +44,11 @@ namespace FreeCommander.Core.Compare
                 var leftFiles = new Dictionary<string, FileInfo>(StringComparer.OrdinalIgnoreCase);
                 var rightFiles = new Dictionary<string, FileInfo>(StringComparer.OrdinalIgnoreCase);
 
-                // With recursive off, only files directly under each root take part.
-                var searchOpt = recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
+                // With recursive off, only files directly under each root take part. Folders that
+                // cannot be read are skipped so the scan goes on with the rest of the tree.
+                var searchOpt = new EnumerationOptions { RecurseSubdirectories = recursive, IgnoreInaccessible = true, AttributesToSkip = 0 };
                 
-                // Any enumeration error ends this side's scan silently, so the files gathered
+                // Any other enumeration error ends this side's scan silently, so the files gathered
                 // before it are kept and the rest show up as RightOnly.
                 try
                 {
