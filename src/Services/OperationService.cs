@@ -17,7 +17,7 @@ public class OperationService : IOperationService
         IEnumerable<string> sourcePaths,
         string targetDirectory,
         CollisionResolution defaultResolution,
-        IProgress<OperationProgressInfo> progress,
+        IProgress<OperationProgressInfo>? progress,
         Func<string, string, CollisionResolution>? collisionCallback,
         CancellationToken cancellationToken)
     {
@@ -28,7 +28,7 @@ public class OperationService : IOperationService
         IEnumerable<string> sourcePaths,
         string targetDirectory,
         CollisionResolution defaultResolution,
-        IProgress<OperationProgressInfo> progress,
+        IProgress<OperationProgressInfo>? progress,
         Func<string, string, CollisionResolution>? collisionCallback,
         CancellationToken cancellationToken)
     {
@@ -40,7 +40,7 @@ public class OperationService : IOperationService
         string targetDirectory,
         bool isMove,
         CollisionResolution defaultResolution,
-        IProgress<OperationProgressInfo> progress,
+        IProgress<OperationProgressInfo>? progress,
         Func<string, string, CollisionResolution>? collisionCallback,
         CancellationToken cancellationToken)
     {
@@ -104,12 +104,15 @@ public class OperationService : IOperationService
                             }
                         }
                     }
-                    catch { }
+                    // A folder gone since it was listed has nothing to copy; any other listing error
+                    // fails the operation before anything is copied.
+                    catch (DirectoryNotFoundException) { }
                 }
             }
         }
 
-        // Initial progress report
+        // Initial progress report; without a progress sink the reports go nowhere.
+        progress ??= new Progress<OperationProgressInfo>();
         progress.Report(info);
 
         var stopwatch = Stopwatch.StartNew();
@@ -187,7 +190,7 @@ public class OperationService : IOperationService
             }
 
             // 4. Copy file with progress
-            await CopyFileWithProgressAsync(
+            (lastBytes, lastTimeMs) = await CopyFileWithProgressAsync(
                 item.SourcePath,
                 targetPath,
                 item.FileSize,
@@ -252,7 +255,7 @@ public class OperationService : IOperationService
         }
     }
 
-    private static async Task CopyFileWithProgressAsync(
+    private static async Task<(long LastBytes, long LastTimeMs)> CopyFileWithProgressAsync(
         string sourceFile,
         string targetFile,
         long fileSize,
@@ -274,7 +277,7 @@ public class OperationService : IOperationService
             // cancellation.
             if (cancellationToken.IsCancellationRequested)
             {
-                return;
+                return (lastBytes, lastTimeMs);
             }
 
             await targetStream.WriteAsync(buffer, 0, bytesRead, cancellationToken);
@@ -296,6 +299,8 @@ public class OperationService : IOperationService
                 progress.Report(info);
             }
         }
+        // The speed window carries on into the next file.
+        return (lastBytes, lastTimeMs);
     }
 
     private static string GetAutoRenamedPath(string filePath)

@@ -56,7 +56,10 @@ public class OperationTests : TempFolder
     {
         Write("src/tree/sub/f.txt", "f");
 
-        await new OperationService().MoveItemsAsync(new[] { Root + "/src/tree" }, Root + "/dst", CollisionResolution.Skip, new Collect<OperationProgressInfo>(), null, CancellationToken.None);
+        IOperationService service = new OperationService();
+
+        // The interface lets a caller pass no progress sink.
+        await service.MoveItemsAsync(new[] { Root + "/src/tree" }, Root + "/dst", CollisionResolution.Skip, null, null, CancellationToken.None);
 
         Assert.Equal("f", File.ReadAllText(Root + "/dst/tree/sub/f.txt"));
         Assert.False(Directory.Exists(Root + "/src/tree"));
