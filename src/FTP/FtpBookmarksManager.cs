@@ -70,7 +70,8 @@ namespace FreeCommander.Core.FTP
                     var json = File.ReadAllText(FilePath);
                     var list = JsonSerializer.Deserialize<List<FtpConnectionModel>>(json);
                     // A missing, unreadable, malformed or empty file falls through to the defaults
-                    // below. The defaults are then saved, which overwrites that file.
+                    // below. The defaults are saved only when there is no file, so one that could
+                    // not be read is kept.
                     if (list != null && list.Count > 0)
                         return list;
                 }
@@ -106,7 +107,8 @@ namespace FreeCommander.Core.FTP
             });
 
             // Saving here means the next load reads the file instead of rebuilding defaults.
-            SaveConnections(defaultList);
+            if (!File.Exists(FilePath))
+                SaveConnections(defaultList);
             return defaultList;
         }
 

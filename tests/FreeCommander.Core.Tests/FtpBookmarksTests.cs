@@ -30,6 +30,11 @@ public class FtpBookmarksTests
         Assert.True(File.Exists(FilePath));
         Assert.True(list[1].AnonymousLogin);
         Assert.DoesNotContain("YOUR_FTP_PASSWORD", File.ReadAllText(FilePath));
+
+        // A file that cannot be read gets the defaults too, but is not written over.
+        File.WriteAllText(FilePath, "[{\"SessionName\": \"mine\", \"Port\": \"x\"}]");
+        Assert.Equal(2, FtpBookmarksManager.LoadConnections().Count);
+        Assert.Contains("mine", File.ReadAllText(FilePath));
     }
 
     [Fact]
