@@ -112,18 +112,18 @@ namespace FreeCommander.Core.FTP
             return defaultList;
         }
 
-        public static void SaveConnections(List<FtpConnectionModel> connections)
+        public static bool SaveConnections(List<FtpConnectionModel> connections)
         {
             try
             {
                 // Does nothing if the folder already exists.
                 Directory.CreateDirectory(Folder);
                 var json = JsonSerializer.Serialize(connections, new JsonSerializerOptions { WriteIndented = true });
-                // Any write or serialization error is swallowed, so the caller gets no sign that
-                // saving failed.
+                // Any write or serialization error gives false, so the caller knows saving failed.
                 File.WriteAllText(FilePath, json);
+                return true;
             }
-            catch { }
+            catch { return false; }
         }
     }
 }
