@@ -99,12 +99,11 @@ public class HashService : IHashService
                 return true;
             }
 
-            const int bufferSize = 128 * 1024;
-            byte[] buffer1 = new byte[bufferSize];
-            byte[] buffer2 = new byte[bufferSize];
+            byte[] buffer1 = new byte[BufferSize];
+            byte[] buffer2 = new byte[BufferSize];
 
-            using var stream1 = new FileStream(file1, FileMode.Open, FileAccess.Read, FileShare.Read, bufferSize, useAsync: true);
-            using var stream2 = new FileStream(file2, FileMode.Open, FileAccess.Read, FileShare.Read, bufferSize, useAsync: true);
+            using var stream1 = new FileStream(file1, FileMode.Open, FileAccess.Read, FileShare.Read, BufferSize, useAsync: true);
+            using var stream2 = new FileStream(file2, FileMode.Open, FileAccess.Read, FileShare.Read, BufferSize, useAsync: true);
 
             int read1;
             // Lengths match here, so the loop ends when stream1 is exhausted; any short read count
