@@ -62,12 +62,12 @@ namespace FreeCommander.Core
                     return info.Trim();
                 }
 
-                var name = asm.GetName().Version;
+                var version = asm.GetName().Version;
                 // 1.0.0 is treated as the unset default and skipped, so the constant is returned
                 // instead. Revision is ignored in the result.
-                if (name != null && (name.Major > 1 || name.Minor > 0 || name.Build > 0))
+                if (version != null && (version.Major > 1 || version.Minor > 0 || version.Build > 0))
                 {
-                    return $"{name.Major}.{name.Minor}.{name.Build}";
+                    return $"{version.Major}.{version.Minor}.{version.Build}";
                 }
             }
             catch { }
