@@ -13,7 +13,7 @@ namespace FreeCommander.Core.Services
     {
         /// <summary>
         /// defaultResolution settles name clashes; collisionCallback receives two paths and returns
-        /// a resolution, presumably used when the default is Ask.
+        /// a resolution, and is asked only when the default is Ask.
         /// </summary>
         Task CopyItemsAsync(
             IEnumerable<string> sourcePaths,
